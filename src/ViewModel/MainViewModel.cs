@@ -848,6 +848,7 @@ namespace ICON_BIM_Desktop.ViewModel
             {
                 await PostLoginSetup();
             }
+            IsLoggingIn = false;
         }
 
         /// <summary>
@@ -1711,11 +1712,12 @@ namespace ICON_BIM_Desktop.ViewModel
         }
 
         /// <summary>
-        /// Sends a cancel command to cancel copying
+        /// Sends a cancel command to cancel copying, and closes the progress panel
         /// </summary>
         private void CancelCopy()
         {
             CTS.Cancel();
+            ProgressVisibility = false;
         }
 
         #endregion

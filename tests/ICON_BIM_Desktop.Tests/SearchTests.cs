@@ -154,6 +154,10 @@ namespace ICON_BIM_Desktop.Tests
             Assert.Equal(new[] { "Theatre pendant" }, vm.ErrorList);
             Assert.Equal("Successfully copied 2 files" + Environment.NewLine + "Failed to download 1 file:", vm.ProgressText);
             Assert.Equal(FileStatus.Current, vm.Results.ItemsList[1].status);
+
+            // "Close" closes the panel.
+            vm.CancelCopyCommand.Execute(null);
+            Assert.False(vm.ProgressVisibility);
         });
     }
 }
