@@ -149,8 +149,7 @@ namespace ICON_BIM_Desktop.Tests
             Assert.Equal(new[] { "Basin_Wall_Hung.rfa", "Door_Theatre_Hermetic.rfa" },
                 Directory.GetFiles(results).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal("basin", File.ReadAllText(Path.Combine(results, "Basin_Wall_Hung.rfa")));
-            Assert.False(Directory.Exists(Path.Combine(library, "Theatre equipment")) &&
-                Directory.GetFiles(Path.Combine(library, "Theatre equipment")).Any());
+            Assert.Empty(Directory.GetFiles(Path.Combine(library, "Theatre equipment")));
             Assert.Equal(new[] { "Theatre pendant" }, vm.ErrorList);
             Assert.Equal("Successfully copied 2 files" + Environment.NewLine + "Failed to download 1 file:", vm.ProgressText);
             Assert.Equal(FileStatus.Current, vm.Results.ItemsList[1].status);
