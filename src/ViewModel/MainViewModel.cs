@@ -1157,7 +1157,7 @@ namespace ICON_BIM_Desktop.ViewModel
             if (Shortlist.ItemsList.Contains(item))
             {
                 Shortlist.ItemsList.Remove(item);
-                Item matchingItem = Results.ItemsList.Where(x => x.isinshortlist && x.fullfilename == item.fullfilename).FirstOrDefault();
+                Item matchingItem = Results?.ItemsList.Where(x => x.isinshortlist && x.fullfilename == item.fullfilename).FirstOrDefault();
                 if (matchingItem != null)
                 {
                     matchingItem.isinshortlist = false;
@@ -1370,7 +1370,7 @@ namespace ICON_BIM_Desktop.ViewModel
                             item.status = FileStatus.Current;
                             Shortlist.ItemsList.RemoveAt(i);
                             Shortlist.ItemsList.Insert(i, item);
-                            if (Results.ItemsList.Contains(item))
+                            if (Results != null && Results.ItemsList.Contains(item))
                             {
                                 int index = Results.ItemsList.IndexOf(item);
                                 Item temp = Results.ItemsList[index];

@@ -130,6 +130,21 @@ namespace ICON_BIM_Desktop.Tests
             vm.ClearShortlistCommand.Execute(null);
             Assert.Empty(vm.Shortlist.ItemsList);
             Assert.DoesNotContain(vm.Results.ItemsList, i => i.isinshortlist);
+
+            // A cancelled search leaves no results: Remove and Copy still work on the shortlist.
+            vm.SelectAllResultsCommand.Execute(null);
+            Item pendant = vm.Shortlist.ItemsList[2];
+            vm.SearchCommand.Execute(null);
+            vm.CancelSearchCommand.Execute(null);
+            await UiThread.Until(() => vm.Results == null);
+
+            vm.RemoveItem.Execute(pendant);
+            Assert.Equal(2, vm.Shortlist.ItemsList.Count);
+            vm.CopyCommand.Execute(null);
+            await UiThread.Until(() => vm.CancelCloseButtonText == "Close");
+            Assert.Equal("Successfully copied 2 files" + Environment.NewLine, vm.ProgressText);
+            Assert.Equal(new[] { "Basin_Wall_Hung.rfa", "Door_Theatre_Hermetic.rfa" },
+                Directory.GetFiles(Properties.Settings.Default.SearchResults).Select(Path.GetFileName).OrderBy(n => n));
         });
 
         [Fact]
