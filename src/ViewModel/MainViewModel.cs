@@ -840,15 +840,25 @@ namespace ICON_BIM_Desktop.ViewModel
         private async Task SignIn()
         {
             IsLoggingIn = true;
-            string siteToUse = string.IsNullOrWhiteSpace(Site) ? "http://demo.example/" : Site;
-
-            bool signInSuccessful = await DoSignIn(Email, Password, siteToUse, false);
-
-            if (signInSuccessful)
+            try
             {
-                await PostLoginSetup();
+                string siteToUse = string.IsNullOrWhiteSpace(Site) ? "http://demo.example/" : Site;
+
+                bool signInSuccessful = await DoSignIn(Email, Password, siteToUse, false);
+
+                if (signInSuccessful)
+                {
+                    await PostLoginSetup();
+                }
             }
-            IsLoggingIn = false;
+            catch (Exception ex)
+            {
+                SignInStatusText = "Sign in failed: " + ex.Message;
+            }
+            finally
+            {
+                IsLoggingIn = false;
+            }
         }
 
         /// <summary>
@@ -982,6 +992,9 @@ namespace ICON_BIM_Desktop.ViewModel
             }
 
             domains.Add(baseDomain);
+            // Plain http is tried only for a site given as http://, so that a password meant for a
+            // secure address is never sent unencrypted.
+            bool plainHttpGiven = baseDomain.StartsWith("http://");
 
             if (baseDomain.StartsWith("http://")) { baseDomain = baseDomain.Substring(7); }
             if (baseDomain.StartsWith("https://")) { baseDomain = baseDomain.Substring(8); }
@@ -990,8 +1003,11 @@ namespace ICON_BIM_Desktop.ViewModel
             domains.Add("https://www." + baseDomain);
             domains.Add("https://" + baseDomain);
             domains.Add("www." + baseDomain);
-            domains.Add("http://" + baseDomain);
-            domains.Add("http://www." + baseDomain);
+            if (plainHttpGiven)
+            {
+                domains.Add("http://" + baseDomain);
+                domains.Add("http://www." + baseDomain);
+            }
 
             return domains;
         }
@@ -1334,7 +1350,7 @@ namespace ICON_BIM_Desktop.ViewModel
                 string localLibrary = Properties.Settings.Default.LocalLibrary;
                 string searchResults = Properties.Settings.Default.SearchResults;
 
-                DirectoryInfo d = new DirectoryInfo(searchResults);
+                DirectoryInfo d = Directory.CreateDirectory(searchResults);
                 foreach (var file in d.GetFiles())
                     file.Delete();
 

@@ -89,6 +89,7 @@ namespace ICON_BIM_Desktop.ViewModel {
             } else if (field == "searchresults") {
                 SearchResultsText = folderBrowserDialog.SelectedPath;
             }
+            folderBrowserDialog.Dispose();
         }
 
         public RelayCommand SaveCommand {

@@ -140,6 +140,8 @@ namespace ICON_BIM_Desktop.Tests
 
             vm.RemoveItem.Execute(pendant);
             Assert.Equal(2, vm.Shortlist.ItemsList.Count);
+            // The search-results folder, removed since the start, is made again.
+            Directory.Delete(Properties.Settings.Default.SearchResults, true);
             vm.CopyCommand.Execute(null);
             await UiThread.Until(() => vm.CancelCloseButtonText == "Close");
             Assert.Equal("Successfully copied 2 files" + Environment.NewLine, vm.ProgressText);

@@ -1,6 +1,9 @@
+using ICON_BIM_Desktop.ViewModel;
 using ICON_BIM_Desktop.Web;
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Web;
 using Xunit;
@@ -40,6 +43,11 @@ namespace ICON_BIM_Desktop.Tests
             Assert.ThrowsAny<FormatException>(() => Queries.SetUris("www.localhost/"));
             Queries.SetUris("http://localhost:1/");
             await Assert.ThrowsAsync<HttpRequestException>(() => ICONAPI.SiteUsesSSO());
+
+            // Plain http is among the spellings only for a site given as http://.
+            MethodInfo spellings = typeof(MainViewModel).GetMethod("GetDomainsList", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.DoesNotContain((List<string>)spellings.Invoke(null, new object[] { "https://library.example.com" }), d => d.StartsWith("http://"));
+            Assert.Contains("http://www.library.example.com/", (List<string>)spellings.Invoke(null, new object[] { "http://library.example.com" }));
         });
     }
 }
