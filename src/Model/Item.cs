@@ -100,9 +100,9 @@ namespace ICON_BIM_Desktop.Model
 		{
 			get
 			{
-				if (filesize != null && filesize.GetType() != typeof(string))
+				if (double.TryParse(filesize, NumberStyles.Float, CultureInfo.InvariantCulture, out double size))
 				{
-                    return Convert.ToDouble(filesize);
+                    return size;
                 }
 				return 0;
 			}
@@ -131,7 +131,7 @@ namespace ICON_BIM_Desktop.Model
 				var returnvalue = string.Empty;
                 if (!string.IsNullOrWhiteSpace(filename))
                 {
-					returnvalue = filename.TrimEnd(filetype.ToCharArray()).TrimEnd('.');
+					returnvalue = filename.EndsWith("." + filetype) ? filename.Substring(0, filename.LastIndexOf('.')) : filename;
 				}
 				return returnvalue;
 			}

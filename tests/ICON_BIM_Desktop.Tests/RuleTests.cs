@@ -26,8 +26,18 @@ namespace ICON_BIM_Desktop.Tests
 
             Assert.Equal("Basin_Wall_Hung-2025-03-14--09-30-00.rfa", item.fullfilename);
             Assert.Equal("1.2 MB", item.filesizestring);
+            Assert.Equal(1.2, item.filesizedouble);
             item.filesize = "Not given";
             Assert.Equal("Not given", item.filesizestring);
+            Assert.Equal(0, item.filesizedouble);
+
+            // Only the extension comes off the name, and only where the name has it.
+            item.filename = "Sofa";
+            Assert.Equal("Sofa-2025-03-14--09-30-00.rfa", item.fullfilename);
+            item.filename = "Sofa.rfa";
+            Assert.Equal("Sofa", item.filenametrim);
+            item.filetype = null;
+            Assert.Equal("Sofa.rfa", item.filenametrim);
         }
 
         [Fact]
