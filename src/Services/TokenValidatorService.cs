@@ -2,6 +2,7 @@ using ICON_BIM_Desktop.Model;
 using Microsoft.IdentityModel.Tokens;
 using System;
 using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
@@ -28,7 +29,7 @@ namespace ICON_BIM_Desktop.Services
             string issuer = config.rootUrl + "/" + config.tenant_id + "/v2.0/";
             // Keys are downloaded on every call, and a network or parse failure throws from here,
             // outside the try below.
-            var modulusExponent = GetTenantPublicKeyParameters();
+            var modulusExponent = GetTenantPublicKeyParameters(tokenStr);
 
             var rsa = new RSACryptoServiceProvider();
             rsa.ImportParameters(modulusExponent);
@@ -58,15 +59,19 @@ namespace ICON_BIM_Desktop.Services
             }
         }
 
-        private RSAParameters GetTenantPublicKeyParameters()
+        private RSAParameters GetTenantPublicKeyParameters(string tokenStr)
         {
             string jsonKeyStorageUrl = config.destinationUrl + "/" + config.policy + "/discovery/v2.0/keys";
             using (var client = new WebClient())
             {
                 dynamic jsonData = JObject.Parse(client.DownloadString(jsonKeyStorageUrl));
-                // Only the first key in the downloaded set is used.
-                string exponent = Convert.ToString(jsonData.keys[0]["e"]);
-                string modulus = Convert.ToString(jsonData.keys[0]["n"]);
+                // The key the token's header names (kid), as the set holds more than one after a key
+                // rotation; the first key when the token names none of them.
+                var handler = new JwtSecurityTokenHandler();
+                string kid = handler.CanReadToken(tokenStr) ? handler.ReadJwtToken(tokenStr).Header.Kid : null;
+                JToken key = ((JArray)jsonData.keys).FirstOrDefault(k => (string)k["kid"] == kid) ?? jsonData.keys[0];
+                string exponent = Convert.ToString(key["e"]);
+                string modulus = Convert.ToString(key["n"]);
                 RSAParameters proNewToken = new RSAParameters();
                 proNewToken.Modulus = FromBase64Url(modulus);
                 proNewToken.Exponent = FromBase64Url(exponent);

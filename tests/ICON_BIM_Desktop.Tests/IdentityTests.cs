@@ -4,8 +4,10 @@ using ICON_BIM_Desktop.Services;
 using ICON_BIM_Desktop.Web;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json.Linq;
+using System;
 using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -74,6 +76,17 @@ namespace ICON_BIM_Desktop.Tests
             string signed = idToken.Substring(0, idToken.LastIndexOf('.'));
             byte[] otherSignature = RSA.Create().SignData(Encoding.ASCII.GetBytes(signed), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             Assert.False(validator.ValidateTokenAsync(signed + "." + Base64UrlEncoder.Encode(otherSignature)));
+
+            // After a key rotation the tenant publishes a new key before the one that signed the token;
+            // the validator reads this set from a file.
+            JObject published = JObject.Parse(await new HttpClient().GetStringAsync(config.destinationUrl + "/" + config.policy + "/discovery/v2.0/keys"));
+            RSAParameters next = RSA.Create().ExportParameters(false);
+            ((JArray)published["keys"]).Insert(0, new JObject { ["kty"] = "RSA", ["kid"] = "next", ["n"] = Base64UrlEncoder.Encode(next.Modulus), ["e"] = Base64UrlEncoder.Encode(next.Exponent) });
+            string tenant = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(tenant, config.policy, "discovery", "v2.0"));
+            File.WriteAllText(Path.Combine(tenant, config.policy, "discovery", "v2.0", "keys"), published.ToString());
+            config.destinationUrl = new Uri(tenant).AbsoluteUri;
+            Assert.True(validator.ValidateTokenAsync(idToken));
         }
 
         [Fact]
