@@ -1,9 +1,12 @@
 using ICON_BIM_Desktop.Model;
 using ICON_BIM_Desktop.ViewModel;
+using ICON_BIM_Desktop.Web;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -131,12 +134,18 @@ namespace ICON_BIM_Desktop.Tests
             Assert.Empty(vm.Shortlist.ItemsList);
             Assert.DoesNotContain(vm.Results.ItemsList, i => i.isinshortlist);
 
-            // A cancelled search leaves no results: Remove and Copy still work on the shortlist.
+            // A search cancelled before the site answers leaves no results: Remove and Copy still
+            // work on the shortlist. This search goes to a port that takes it and never answers.
             vm.SelectAllResultsCommand.Execute(null);
             Item pendant = vm.Shortlist.ItemsList[2];
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            Queries.SetUris("http://localhost:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
             vm.SearchCommand.Execute(null);
             vm.CancelSearchCommand.Execute(null);
             await UiThread.Until(() => vm.Results == null);
+            silent.Stop();
+            Queries.SetUris(site.Url);
 
             vm.RemoveItem.Execute(pendant);
             Assert.Equal(2, vm.Shortlist.ItemsList.Count);
