@@ -23,7 +23,7 @@ namespace ICON_BIM_Desktop.Services
         /// Runs synchronously and returns false for any token failing the signature, audience,
         /// issuer or lifetime checks.
         /// </summary>
-        public bool ValidateTokenAsync(string tokenStr)
+        public bool ValidateToken(string tokenStr)
         {
             // This must match the token's iss claim exactly, trailing slash included.
             string issuer = config.rootUrl + "/" + config.tenant_id + "/v2.0/";
@@ -72,10 +72,10 @@ namespace ICON_BIM_Desktop.Services
                 JToken key = ((JArray)jsonData.keys).FirstOrDefault(k => (string)k["kid"] == kid) ?? jsonData.keys[0];
                 string exponent = Convert.ToString(key["e"]);
                 string modulus = Convert.ToString(key["n"]);
-                RSAParameters proNewToken = new RSAParameters();
-                proNewToken.Modulus = FromBase64Url(modulus);
-                proNewToken.Exponent = FromBase64Url(exponent);
-                return proNewToken;
+                RSAParameters keyParameters = new RSAParameters();
+                keyParameters.Modulus = FromBase64Url(modulus);
+                keyParameters.Exponent = FromBase64Url(exponent);
+                return keyParameters;
             }
         }
 

@@ -899,7 +899,7 @@ namespace ICON_BIM_Desktop.ViewModel
                         {
                             string idToken = authResult.IdToken;
                             var tokenValidator = new TokenValidatorService(config);
-                            bool isValid = tokenValidator.ValidateTokenAsync(idToken);
+                            bool isValid = tokenValidator.ValidateToken(idToken);
                             if (!isValid)
                             {
                                 break;

@@ -70,12 +70,12 @@ namespace ICON_BIM_Desktop.Tests
             var validator = new TokenValidatorService(config);
             string idToken = await IdToken(config.client_id);
 
-            Assert.True(validator.ValidateTokenAsync(idToken));
-            Assert.False(validator.ValidateTokenAsync(await IdToken("another-client")));
+            Assert.True(validator.ValidateToken(idToken));
+            Assert.False(validator.ValidateToken(await IdToken("another-client")));
 
             string signed = idToken.Substring(0, idToken.LastIndexOf('.'));
             byte[] otherSignature = RSA.Create().SignData(Encoding.ASCII.GetBytes(signed), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            Assert.False(validator.ValidateTokenAsync(signed + "." + Base64UrlEncoder.Encode(otherSignature)));
+            Assert.False(validator.ValidateToken(signed + "." + Base64UrlEncoder.Encode(otherSignature)));
 
             // After a key rotation the tenant publishes a new key before the one that signed the token;
             // the validator reads this set from a file.
@@ -86,7 +86,7 @@ namespace ICON_BIM_Desktop.Tests
             Directory.CreateDirectory(Path.Combine(tenant, config.policy, "discovery", "v2.0"));
             File.WriteAllText(Path.Combine(tenant, config.policy, "discovery", "v2.0", "keys"), published.ToString());
             config.destinationUrl = new Uri(tenant).AbsoluteUri;
-            Assert.True(validator.ValidateTokenAsync(idToken));
+            Assert.True(validator.ValidateToken(idToken));
         }
 
         [Fact]
