@@ -14,6 +14,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Ioc;
 using ICON_BIM_Desktop.Common;
+using ICON_BIM_Desktop.Constants;
 using ICON_BIM_Desktop.Model;
 using ICON_BIM_Desktop.Web;
 using ICON_BIM_Desktop.Services;
@@ -879,13 +880,12 @@ namespace ICON_BIM_Desktop.ViewModel
                 try
                 {
                     Queries.SetUris(d);
-                    bool companyAccountSignIn = entra;
-                    if (companyAccountSignIn)
+                    if (entra)
                     {
                         if (!await ICONAPI.SiteUsesSSO())
                         {
                             IsLoggingIn = false;
-                            signInErrorMessage = "Sign in failed. Site not configured for company account sign-in.";
+                            signInErrorMessage = ErrorMessages.COMPANY_SIGN_IN_NOT_ENABLED;
                             break;
                         }
 
@@ -928,13 +928,13 @@ namespace ICON_BIM_Desktop.ViewModel
                             break;
 
                         IsLoggingIn = false;
-                        signInErrorMessage = "Sign in failed. Please check your Username and Password and try again.";
+                        signInErrorMessage = ErrorMessages.CHECK_USERNAME_PASSWORD;
                         break;
                     }
                     else
                     {
                         IsLoggingIn = false;
-                        signInErrorMessage = "Sign in failed. Please use the 'Sign in with your company account' button";
+                        signInErrorMessage = ErrorMessages.SIGN_IN_COMPANY;
                         break;
                     }
                 }
@@ -965,7 +965,7 @@ namespace ICON_BIM_Desktop.ViewModel
 
                 if (signInErrorMessage == string.Empty)
                 {
-                    signInErrorMessage = "Sign in failed. Please check the Site and ensure you have an active internet connection.";
+                    signInErrorMessage = ErrorMessages.CHECK_SITE_INTERNET_CONNECTION;
                 }
 
                 SignInStatusText = signInErrorMessage;
