@@ -19,7 +19,7 @@ namespace ICON_BIM_Desktop.Converters
             {
                 // FindResource throws if "GreenAccent" cannot be found from the main window, and
                 // MainWindow must already be set.
-                return (Brush)Application.Current.MainWindow.FindResource("GreenAccent"); ;
+                return (Brush)Application.Current.MainWindow.FindResource("GreenAccent");
             }
             else
             {

@@ -55,7 +55,7 @@ namespace ICON_BIM_Desktop.ViewModel
             }
 
             Web.ICONAPI.SignOut();
-            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<MainViewModel>().SignOutCleanUp();
+            mainVM.SignOutCleanUp();
             mainVM.LoginVisibility = true;
 
         }

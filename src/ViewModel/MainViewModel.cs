@@ -1389,10 +1389,8 @@ namespace ICON_BIM_Desktop.ViewModel
                             if (Results != null && Results.ItemsList.Contains(item))
                             {
                                 int index = Results.ItemsList.IndexOf(item);
-                                Item temp = Results.ItemsList[index];
-                                temp.status = FileStatus.Current;
                                 Results.ItemsList.RemoveAt(index);
-                                Results.ItemsList.Insert(index, temp);
+                                Results.ItemsList.Insert(index, item);
                             }
                         }
                         catch (Exception)
